@@ -2,6 +2,7 @@ namespace Modian.Tax.DAL
 {
     using Modian.Tax.Eunms;
     using Modian.Tax.Model;
+    using Microsoft.EntityFrameworkCore;
     using System;
     using System.Collections.Generic;
     using System.Linq;
