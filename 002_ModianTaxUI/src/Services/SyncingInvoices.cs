@@ -89,7 +89,7 @@ namespace Modian.Tax.UI.Services
                 // Logs the exact payload before it is sent, so a rejected request can be matched
                 // to its body.
                 LogToFile.LogJson(JsonConvert.SerializeObject(result));
-                OnProcessChanged1($"فاکتور به شماره {invoces.inno} و به شماره فاکتور آرتان {invoces.ZennenexId} جهت ارسال دریافت شد");
+                OnProcessChanged1($"فاکتور به شماره {invoces.inno} و به شماره فاکتور آرتان {invoces.SepandId} جهت ارسال دریافت شد");
 
                 using (var client = new HttpClient())
                 {
@@ -129,9 +129,8 @@ namespace Modian.Tax.UI.Services
                         }
                         else
                         {
-                            // If details is null, string.Join receives a null sequence and throws;
-                            // the catch then reports the error and the status is left unchanged.
-                            var message = string.Join(" - ", response.details?.Select(d => d.message + d.invoicePart));
+                            // A reply with no details joins to an empty message.
+                            var message = string.Join(" - ", response.details?.Select(d => d.message + d.invoicePart) ?? new string[0]);
                             AgentService.SetInvoiceStatus(invoces.Id, response.taxId, response.referenceNumber,
                                 InvoiceSendStatus.Failed, message);
                             invoces.taxId = response.taxId;
@@ -142,7 +141,7 @@ namespace Modian.Tax.UI.Services
                     }
                     else
                     {
-                        var message = string.Join(" - ", response.details?.Select(d => d.message + d.invoicePart));
+                        var message = string.Join(" - ", response.details?.Select(d => d.message + d.invoicePart) ?? new string[0]);
                         AgentService.SetInvoiceStatus(invoces.Id, response.taxId, response.referenceNumber,
                             InvoiceSendStatus.Failed, message);
                         invoces.taxId = response.taxId;
@@ -181,7 +180,7 @@ namespace Modian.Tax.UI.Services
                     OnProcessChanged2("درحال حاضر فاکتوری برای استعلام نهایی از سامانه مودیان وجود ندارد");
                     return;
                 }
-                OnProcessChanged1($"فاکتور به شماره {invoces.inno} و به شماره فاکتور آرتان {invoces.ZennenexId} جهت استعلام نهایی از سامانه مودیان دریافت شد");
+                OnProcessChanged1($"فاکتور به شماره {invoces.inno} و به شماره فاکتور آرتان {invoces.SepandId} جهت استعلام نهایی از سامانه مودیان دریافت شد");
 
                 using (var client = new HttpClient())
                 {
@@ -220,7 +219,7 @@ namespace Modian.Tax.UI.Services
                         }
                         else if (response.First().status?.ToLower() == "failed")
                         {
-                            var message = string.Join(" - ", response.First().data?.error?.Select(d => d.message));
+                            var message = string.Join(" - ", response.First().data?.error?.Select(d => d.message) ?? new string[0]);
                             AgentService.SetInvoiceStatus(invoces.Id, "", "",
                                 InvoiceSendStatus.Unsuccessfully, message);
                             invoces.Status = (byte)InvoiceSendStatus.Unsuccessfully;
@@ -240,7 +239,7 @@ namespace Modian.Tax.UI.Services
                         // other status still raises the event with the invoice unchanged.
                         if (response.First().status?.ToLower() == "failed")
                         {
-                            var message = string.Join(" - ", response.First().data?.error?.Select(d => d.message));
+                            var message = string.Join(" - ", response.First().data?.error?.Select(d => d.message) ?? new string[0]);
                             AgentService.SetInvoiceStatus(invoces.Id, "", "",
                                 InvoiceSendStatus.Unsuccessfully, message);
                             invoces.Status = (byte)InvoiceSendStatus.Unsuccessfully;
