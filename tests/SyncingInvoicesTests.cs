@@ -3,7 +3,10 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Modian.Tax.Eunms;
 using Modian.Tax.Model;
 using Modian.Tax.UI.Services;
@@ -30,6 +33,7 @@ namespace Modian.Tax.Tests
         public void Dispose()
         {
             _stub.Kill();
+            _stub.WaitForExit();
         }
     }
 
@@ -43,7 +47,7 @@ namespace Modian.Tax.Tests
         /// <summary>
         /// Starts syncing as the window does and stops once the given number of invoices changed.
         /// </summary>
-        private static List<AgentInvoice> Sync(int changes)
+        internal static List<AgentInvoice> Sync(int changes)
         {
             var changed = new List<AgentInvoice>();
             var done = new ManualResetEventSlim();
@@ -103,6 +107,45 @@ namespace Modian.Tax.Tests
             var failed = Db.Load(3000000001502);
             Assert.Equal((byte)InvoiceSendStatus.Unsuccessfully, failed.Status);
             Assert.Equal("sstid 12345 is not 13 digits", failed.ErrorMessage);
+        }
+    }
+
+    /// <summary>
+    /// Answers in place of the stand-in with error replies that carry no details.
+    /// </summary>
+    public class ErrorRepliesWithNoDetailsTests
+    {
+        [Fact]
+        public void Error_replies_with_no_details_still_store_Failed_and_Unsuccessfully()
+        {
+            Db.Reset();
+            Db.Import(Db.Line(80, null, "2710000138624", 2, 150000, 1000), Db.Line(81, null, "2710000138624", 1, 1000, 0));
+            Db.Execute("UPDATE \"AgentInvoices\" SET \"Status\" = 2, \"referenceNumber\" = 'r1', \"LastSendDate\" = {0} WHERE \"inno\" = 3000000001502", DateTime.Now.AddMinutes(-16));
+            var listener = new HttpListener();
+            listener.Prefixes.Add(ConfigurationManager.AppSettings["TaxURL"]);
+            listener.Start();
+            Task.Run(() =>
+            {
+                while (listener.IsListening)
+                {
+                    var context = listener.GetContext();
+                    var reply = Encoding.UTF8.GetBytes(context.Request.Url.AbsolutePath == "/api/invoices/sync" ? "{\"hasError\":true}" : "[{\"status\":\"failed\"}]");
+                    context.Response.ContentType = "application/json";
+                    context.Response.OutputStream.Write(reply, 0, reply.Length);
+                    context.Response.Close();
+                }
+            });
+            try
+            {
+                SyncingInvoicesTests.Sync(2);
+            }
+            finally
+            {
+                listener.Close();
+            }
+
+            Assert.Equal((byte)InvoiceSendStatus.Failed, Db.Load(3000000001501).Status);
+            Assert.Equal((byte)InvoiceSendStatus.Unsuccessfully, Db.Load(3000000001502).Status);
         }
     }
 }
