@@ -120,7 +120,8 @@ namespace Modian.Tax.Tests
         {
             Db.Reset();
             Db.Import(Db.Line(80, null, "2710000138624", 2, 150000, 1000), Db.Line(81, null, "2710000138624", 1, 1000, 0));
-            Db.Execute("UPDATE \"AgentInvoices\" SET \"Status\" = 2, \"referenceNumber\" = 'r1', \"LastSendDate\" = {0} WHERE \"inno\" = 3000000001502", DateTime.Now.AddMinutes(-16));
+            Db.Execute("UPDATE \"AgentInvoices\" SET \"Status\" = 2, \"referenceNumber\" = 'r1' WHERE \"inno\" = 3000000001502");
+            Db.SentMinutesAgo(16);
             var listener = new HttpListener();
             listener.Prefixes.Add(ConfigurationManager.AppSettings["TaxURL"]);
             listener.Start();
