@@ -74,7 +74,7 @@ namespace Modian.Tax.DAL
         {
             List<AgentInvoice> factureAgents = new List<AgentInvoice>();
             var sepandfactureIds = sepandfacturesInfo.Select(f => f.Id).Distinct();
-            var sepandfactureIdMin = sepandfactureIds.Max();
+            var sepandfactureIdMax = sepandfactureIds.Max();
             foreach (var fId in sepandfactureIds)
             {
                 AgentInvoice factureAgent = ConvertSepandFactureToFactureAgent(sepandfacturesInfo.Where(f => f.Id == fId), sepandDatabaseId, sellerEconomicNumber);
