@@ -79,17 +79,17 @@ namespace Modian.Tax.UI.Services
         {
             try
             {
-                var invoces = AgentService.GetNotSendInvoice();
-                if (invoces == null)
+                var invoice = AgentService.GetNotSendInvoice();
+                if (invoice == null)
                 {
                     OnProcessChanged2("درحال حاضر فاکتوری برای ارسال وجود ندارد");
                     return;
                 }
-                var result = ConvertModel.ConvertModelToViewModel(invoces);
+                var result = ConvertModel.ConvertModelToViewModel(invoice);
                 // Logs the exact payload before it is sent, so a rejected request can be matched
                 // to its body.
                 LogToFile.LogJson(JsonConvert.SerializeObject(result));
-                OnProcessChanged1($"فاکتور به شماره {invoces.inno} و به شماره فاکتور آرتان {invoces.SepandId} جهت ارسال دریافت شد");
+                OnProcessChanged1($"فاکتور به شماره {invoice.inno} و به شماره فاکتور آرتان {invoice.SepandId} جهت ارسال دریافت شد");
 
                 using (var client = new HttpClient())
                 {
@@ -121,40 +121,40 @@ namespace Modian.Tax.UI.Services
                         {
                             // The database row is updated first; the in-memory copy is then
                             // changed to match so that event handlers see the new state.
-                            AgentService.SetInvoiceStatus(invoces.Id, response.taxId, response.referenceNumber,
+                            AgentService.SetInvoiceStatus(invoice.Id, response.taxId, response.referenceNumber,
                                        InvoiceSendStatus.FirstSend, "");
-                            invoces.taxId = response.taxId;
-                            invoces.referenceNumber = response.referenceNumber;
-                            invoces.Status = (byte)InvoiceSendStatus.FirstSend;
+                            invoice.taxId = response.taxId;
+                            invoice.referenceNumber = response.referenceNumber;
+                            invoice.Status = (byte)InvoiceSendStatus.FirstSend;
                         }
                         else
                         {
                             // A reply with no details joins to an empty message.
                             var message = string.Join(" - ", response.details?.Select(d => d.message + d.invoicePart) ?? new string[0]);
-                            AgentService.SetInvoiceStatus(invoces.Id, response.taxId, response.referenceNumber,
+                            AgentService.SetInvoiceStatus(invoice.Id, response.taxId, response.referenceNumber,
                                 InvoiceSendStatus.Failed, message);
-                            invoces.taxId = response.taxId;
-                            invoces.referenceNumber = response.referenceNumber;
-                            invoces.Status = (byte)InvoiceSendStatus.Failed;
-                            invoces.ErrorMessage = message;
+                            invoice.taxId = response.taxId;
+                            invoice.referenceNumber = response.referenceNumber;
+                            invoice.Status = (byte)InvoiceSendStatus.Failed;
+                            invoice.ErrorMessage = message;
                         }
                     }
                     else
                     {
                         var message = string.Join(" - ", response.details?.Select(d => d.message + d.invoicePart) ?? new string[0]);
-                        AgentService.SetInvoiceStatus(invoces.Id, response.taxId, response.referenceNumber,
+                        AgentService.SetInvoiceStatus(invoice.Id, response.taxId, response.referenceNumber,
                             InvoiceSendStatus.Failed, message);
-                        invoces.taxId = response.taxId;
-                        invoces.referenceNumber = response.referenceNumber;
-                        invoces.Status = (byte)InvoiceSendStatus.Failed;
-                        invoces.ErrorMessage = message;
+                        invoice.taxId = response.taxId;
+                        invoice.referenceNumber = response.referenceNumber;
+                        invoice.Status = (byte)InvoiceSendStatus.Failed;
+                        invoice.ErrorMessage = message;
                     }
 
 
 
                     OnInvoiceStatusChanged(new InvoiceStatusEventArgs()
                     {
-                        Invoice = invoces
+                        Invoice = invoice
                     });
 
                 }
@@ -174,13 +174,13 @@ namespace Modian.Tax.UI.Services
         {
             try
             {
-                var invoces = AgentService.GetWaitForFinalResultInvoice();
-                if (invoces == null)
+                var invoice = AgentService.GetWaitForFinalResultInvoice();
+                if (invoice == null)
                 {
                     OnProcessChanged2("درحال حاضر فاکتوری برای استعلام نهایی از سامانه مودیان وجود ندارد");
                     return;
                 }
-                OnProcessChanged1($"فاکتور به شماره {invoces.inno} و به شماره فاکتور آرتان {invoces.SepandId} جهت استعلام نهایی از سامانه مودیان دریافت شد");
+                OnProcessChanged1($"فاکتور به شماره {invoice.inno} و به شماره فاکتور آرتان {invoice.SepandId} جهت استعلام نهایی از سامانه مودیان دریافت شد");
 
                 using (var client = new HttpClient())
                 {
@@ -192,7 +192,7 @@ namespace Modian.Tax.UI.Services
 
                     // The service takes a list of reference numbers; only one is sent, so only
                     // First() of the reply is read.
-                    var responseTask = client.PostAsJsonAsync("/api/inquiry/byReferenceId", new List<string>() { invoces.referenceNumber });
+                    var responseTask = client.PostAsJsonAsync("/api/inquiry/byReferenceId", new List<string>() { invoice.referenceNumber });
                     responseTask.Wait();
 
                     var responseMessage = responseTask.Result;
@@ -213,23 +213,23 @@ namespace Modian.Tax.UI.Services
                         if (response.First().status?.ToLower() == "success")
                         {
                             // Empty strings are passed for taxId and referenceNumber here.
-                            AgentService.SetInvoiceStatus(invoces.Id, "", "",
+                            AgentService.SetInvoiceStatus(invoice.Id, "", "",
                                 InvoiceSendStatus.SuccessSend, "");
-                            invoces.Status = (byte)InvoiceSendStatus.SuccessSend;
+                            invoice.Status = (byte)InvoiceSendStatus.SuccessSend;
                         }
                         else if (response.First().status?.ToLower() == "failed")
                         {
                             var message = string.Join(" - ", response.First().data?.error?.Select(d => d.message) ?? new string[0]);
-                            AgentService.SetInvoiceStatus(invoces.Id, "", "",
+                            AgentService.SetInvoiceStatus(invoice.Id, "", "",
                                 InvoiceSendStatus.Unsuccessfully, message);
-                            invoces.Status = (byte)InvoiceSendStatus.Unsuccessfully;
-                            invoces.ErrorMessage = message;
+                            invoice.Status = (byte)InvoiceSendStatus.Unsuccessfully;
+                            invoice.ErrorMessage = message;
                         }
                         else if (response.First().status?.ToLower() == "pending")
                         {
                             // A null status is passed for pending invoices, and nothing is changed
                             // in memory.
-                            AgentService.SetInvoiceStatus(invoces.Id, "", "", null, "");
+                            AgentService.SetInvoiceStatus(invoice.Id, "", "", null, "");
                         }
 
                     }
@@ -240,20 +240,20 @@ namespace Modian.Tax.UI.Services
                         if (response.First().status?.ToLower() == "failed")
                         {
                             var message = string.Join(" - ", response.First().data?.error?.Select(d => d.message) ?? new string[0]);
-                            AgentService.SetInvoiceStatus(invoces.Id, "", "",
+                            AgentService.SetInvoiceStatus(invoice.Id, "", "",
                                 InvoiceSendStatus.Unsuccessfully, message);
-                            invoces.Status = (byte)InvoiceSendStatus.Unsuccessfully;
-                            invoces.ErrorMessage = message;
+                            invoice.Status = (byte)InvoiceSendStatus.Unsuccessfully;
+                            invoice.ErrorMessage = message;
                         }
                         else if (response.First().status?.ToLower() == "pending")
                         {
-                            AgentService.SetInvoiceStatus(invoces.Id, "", "", null, "");
+                            AgentService.SetInvoiceStatus(invoice.Id, "", "", null, "");
                         }
                     }
 
                     OnInvoiceStatusChanged(new InvoiceStatusEventArgs()
                     {
-                        Invoice = invoces
+                        Invoice = invoice
                     });
 
                 }
