@@ -7,6 +7,7 @@ using System.Net;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using Modian.Tax.DAL;
 using Modian.Tax.Eunms;
 using Modian.Tax.Model;
 using Modian.Tax.UI.Services;
@@ -120,7 +121,7 @@ namespace Modian.Tax.Tests
         {
             Db.Reset();
             Db.Import(Db.Line(80, null, "2710000138624", 2, 150000, 1000), Db.Line(81, null, "2710000138624", 1, 1000, 0));
-            Db.Execute("UPDATE \"AgentInvoices\" SET \"Status\" = 2, \"referenceNumber\" = 'r1' WHERE \"inno\" = 3000000001502");
+            AgentService.SetInvoiceStatus(Db.Load(3000000001502).Id, "", "r1", InvoiceSendStatus.Sent, "");
             Db.SentMinutesAgo(16);
             var listener = new HttpListener();
             listener.Prefixes.Add(ConfigurationManager.AppSettings["TaxURL"]);
